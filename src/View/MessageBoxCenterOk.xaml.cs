@@ -1,0 +1,20 @@
+using QTouch.Command;
+using QTouch.ViewModel;
+using System.Windows;
+
+namespace QTouch.View
+{
+    /// <summary>
+    /// MessageBoxCenterOk.xaml 的互動邏輯
+    /// </summary>
+    public partial class MessageBoxCenterOk : Window
+    {
+        public MessageBoxCenterOk(string message, string caption)
+        {
+            InitializeComponent();
+            MessageBoxCenterOkViewModel vm = new MessageBoxCenterOkViewModel(message, caption);
+            DataContext = vm;
+            vm.OkCommand = new RelayCommand(Close);
+        }
+    }
+}

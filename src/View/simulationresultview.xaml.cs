@@ -1,0 +1,65 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using QTouch.ViewModel;
+
+namespace QTouch.View
+{
+    /// <summary>
+    /// Interaction logic for SimulationResultView.xaml
+    /// </summary>
+    public partial class SimulationResultView : Window
+    {
+        private const int GroupColumnStartIndex = 17;
+
+        public SimulationResultView(DiagnosticScopeViewModel dataViewModel, CalibrationToSimulateDataBridge dataBridge, List<List<Point>> groupData, List<int> inKeyData, bool isEngineerMode, bool isUARTMode)
+        {
+            InitializeComponent();
+            var vm = new SimulationResultViewModel(dataViewModel, dataBridge, groupData, inKeyData, isEngineerMode, isUARTMode);
+            DataContext = vm;
+            vm.CloseAction = Close;
+
+            vm.ModifiedWindowDisplayColumns = (List<bool> columnEnableList) =>
+            {
+                for (var i = 0; i < columnEnableList.Count; i++)
+                {
+                    if (!columnEnableList[i])
+                    {
+                        DataGrid.Columns[i].CellStyle = DataGrid.Resources["DisabledCenterCellStyle"] as Style;
+                        DataGrid.Columns[i].HeaderStyle = DataGrid.Resources["DataGridDisabledKeyTextColumnStyle"] as Style;
+                    }
+                }
+            };
+
+            vm.ModifiedWindowWidthAction = (width) =>
+            {
+                var osVersion = System.Environment.OSVersion.Version;
+                if (osVersion.Major == 5 && osVersion.Minor == 1)//xp
+                {
+                    this.Width = width - 8;
+                }
+                else
+                {
+                    this.Width = width;
+                }
+            };
+
+            if (!isEngineerMode)
+                HideGroupColumns();
+        }
+
+        public void AdjustWindowSize()
+        {
+            var vm = DataContext as SimulationResultViewModel;
+            if (vm == null)
+                return;
+            vm.AdjustWindowSize();
+        }
+
+        private void HideGroupColumns()
+        {
+        }
+
+    }
+}

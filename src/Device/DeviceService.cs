@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Nyquest.USBClassLibrary;
-using Nyquest.Web.Plugin;
 using Nyquest.Core;
 using QTouch.Servies;
 using System.Windows;

@@ -24,5 +24,11 @@ namespace QTouch.Servies
         public List<OptionGroupItem> OptionGroups { get; private set; }
 
         public bool SupportSimulation { get; set; } = true;
+
+        public CalibrationBinSettings CalibrationBinSettings { get; set; }
+
+        public DataScopeSettings DataScopeSettings { get; set; }
+
+        public UpdateTouchBackgroundSettings UpdateTouchBackgroundSettings { get; set; }
     }
 }

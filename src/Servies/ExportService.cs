@@ -93,9 +93,9 @@ namespace QTouch.Servies
                 }
             }   
     
-            for (index = 0; index < MaxKeyNumber; index++)
+            for (index = firstEnabledIndex; index < MaxKeyNumber; index++)
             {
-                if (_simulationResultModels[firstEnabledIndex].CellData[index].Data == 0)
+                if (_simulationResultModels[0].CellData[index].Data == 0)
                 {
                     _keyNumber = index;
                     break;

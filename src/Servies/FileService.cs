@@ -1,5 +1,5 @@
-using Quaneno.QFile;
-using Quaneno.USBClassLibrary;
+using Nyquest.QFile;
+using Nyquest.USBClassLibrary;
 using System;
 using System.IO;
 using System.Reflection;
@@ -180,11 +180,10 @@ namespace QTouch.Servies
 
         private static void ProcessTouchData(BinaryReader reader, T9xGuiInfo guiInfo)
         {
-            var keyData = new int[KeyCount];
-            var groupData = new int[GroupCount];
-
             for (var i = 0; i < _keyNumber; i++)
             {
+                var keyData = new int[KeyCount];
+                var groupData = new int[GroupCount];
                 for (var j = 0; j < _scanTimes; j++)
                 {
                     for (var k = 0; k < KeyCount; k++)
@@ -197,7 +196,8 @@ namespace QTouch.Servies
                         groupData[k] += GetRefCountData(reader.ReadByte(), reader.ReadByte());
                     }
 
-                    reader.BaseStream.Seek(DataOffset, SeekOrigin.Current);
+                    // skip the InKey count, as the background record does
+                    reader.BaseStream.Seek(2 + DataOffset, SeekOrigin.Current);
                 }
 
                 guiInfo.KeyInfoList[i].TouchValue = keyData[i] / _scanTimes;

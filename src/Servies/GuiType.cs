@@ -8,7 +8,7 @@ namespace QTouch.Servies
         /// <summary>
         /// Up Down 控制項
         /// </summary>
-        UpDown,
+        IntegerUpDown,
         /// <summary>
         /// 組合式列表控制項
         /// </summary>

@@ -21,6 +21,11 @@ namespace QTouch.Servies
                 MessageBox.Show(message, Caption);
         }
 
+        public static void ShowError(string message, string caption)
+        {
+            MessageBox.Show(message, caption, MessageBoxButton.OK, MessageBoxImage.Error);
+        }
+
         public static MessageBoxResult ShowYesNoBox(string message, MessageBoxImage icon = MessageBoxImage.None)
         {
             return MessageBox.Show(message, Caption, MessageBoxButton.YesNo, icon);

@@ -24,5 +24,10 @@ namespace QTouch.Servies
             MaxValue = maxValue;
             Increment = increment;
         }
+
+        public override string ToString()
+        {
+            return DisplayValue;
+        }
     }
 }

@@ -5,7 +5,6 @@ using QTouch.enums;
 using QTouch.View;
 using System.Windows;
 using System.Threading;
-using Nyquest.Chips.Gui.Service;
 using QTouch.ViewModel;
 using System.Windows.Threading;
 
@@ -42,6 +41,7 @@ namespace QTouch.Servies
         /// </summary>
         private const byte BackgroundLoc = 0x06;
         private static List<byte> _uartDataLog = new List<byte>();
+        public static List<byte> UARTDataLog { get { return _uartDataLog; } }
 
         /// <summary>
         /// Number of scan cycles.

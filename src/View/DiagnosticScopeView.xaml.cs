@@ -12,7 +12,7 @@ namespace QTouch.View
     /// <summary>
     /// DiagnosticScopeView.xaml 的互動邏輯
     /// </summary>
-    public partial class DiagnosticScopeView : UserControl
+    public partial class DiagnosticScopeView : System.Windows.Controls.UserControl
     {
         public DiagnosticScopeView()
         {

@@ -12,6 +12,7 @@ namespace QTouch.View
         public ManualEditWindow(ManualEditViewModel vm)
         {
             DataContext = vm;
+            vm.CloseAction = Close;
             InitializeComponent();
         }
 

@@ -7,7 +7,7 @@ namespace QTouch.View
     /// <summary>
     /// NewVerifyView.xaml 的交互逻辑
     /// </summary>
-    public partial class NewVerifyView : UserControl
+    public partial class NewVerifyView : System.Windows.Controls.UserControl
     {
         public NewVerifyView()
         {

@@ -6,7 +6,7 @@ using QTouch.ViewModel;
 
 namespace QTouch.View
 {
-    public partial class ScopeView : UserControl
+    public partial class ScopeView : System.Windows.Controls.UserControl
     {
         public ScopeView()
         {

@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Threading;
-using Quaneno.USBClassLibrary;
+using Nyquest.USBClassLibrary;
 using QTouch.ViewModel;
 
 namespace QTouch.View

@@ -7,7 +7,7 @@ namespace QTouch.View
     /// <summary>
     /// VerifyView.xaml 的交互逻辑
     /// </summary>
-    public partial class VerifyView : UserControl
+    public partial class VerifyView : System.Windows.Controls.UserControl
     {
         public VerifyView()
         {

@@ -59,6 +59,10 @@ namespace QTouch.View
 
         private void HideGroupColumns()
         {
+            for (var i = GroupColumnStartIndex; i < DataGrid.Columns.Count; i++)
+            {
+                DataGrid.Columns[i].Visibility = Visibility.Collapsed;
+            }
         }
 
     }

@@ -17,7 +17,6 @@ using Nyquest.Tools;
 using Nyquest.Tools.Nyasm;
 using Nyquest.Tools.QWriter;
 using Nyquest.USBClassLibrary;
-using Nyquest.Util;
 using QTouch.Command;
 using QTouch.Device;
 using QTouch.enums;
@@ -790,7 +789,7 @@ namespace QTouch.ViewModel
 								_groupModels[i].TouchData = groupValue;
 								if (!DeviceService.IsNewEv && (TouchOptionsVm.CalibrationTypeSelection == "ByKey"))
 								{
-									_groupModels[i].NoTouchData *= _groupMultipleArray[i % MaxGroupNumber];
+									_groupModels[i].TouchData *= _groupMultipleArray[i % MaxGroupNumber];
 								}
 							}
 						}
@@ -2421,7 +2420,7 @@ namespace QTouch.ViewModel
 				return;
 			}
 
-			_downloadThread.Join();
+			_downloadThread?.Join();
 
 			if (!DownloadSuccessful)
 			{
@@ -3851,7 +3850,7 @@ namespace QTouch.ViewModel
 			{ 65, 67 }, { 64, 63 }, { 62, 63 }, { 61, 60 }, { 59, 60 }, { 58, 57 }, { 56, 57 }, { 55, 57 }, { 54, 53 }, { 52, 53 }, { 51, 50 }
 		};
 
-		private static readonly Dictionary<double, double> DictionarySesitivityMapping = new Dictionary<double, double>
+		internal static readonly Dictionary<double, double> DictionarySesitivityMapping = new Dictionary<double, double>
 		{
 			{ 50, 0.85 }, { 53, 0.84 }, { 57, 0.83 }, { 60, 0.82 }, { 63, 0.81 }, { 67, 0.8 }, { 70, 0.79 }, { 73, 0.78 }, { 76, 0.77 }, { 80, 0.76 },
 			{ 83, 0.75 }, { 86, 0.74 }, { 90, 0.73 }, { 93, 0.72 }, { 96, 0.71 }, { 100, 0.7 }, { 104, 0.69 }, { 107, 0.68 }, { 110, 0.67 }, { 114, 0.66 },

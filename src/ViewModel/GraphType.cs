@@ -14,6 +14,14 @@ namespace QTouch.ViewModel
         /// </summary>
         LINEGRAPTH,
         /// <summary>
+        /// 原始數值.
+        /// </summary>
+        RawData,
+        /// <summary>
+        /// 與背景值的差.
+        /// </summary>
+        DeltaReferenceCount,
+        /// <summary>
         /// The unknown
         /// </summary>
         UNKNOWN = -1

@@ -32,6 +32,7 @@ namespace QTouch.ViewModel
         /// </summary>
         public ICommand SaveAsCommand { get; private set; }
         public ICommand ExitCommand { get; private set; }
+        public Action CloseAction { get; set; }
 
         private List<BodyInformation> IcBodyInfos = new List<BodyInformation>();
         public ObservableCollection<string> IcBodyList { get; } = new ObservableCollection<string>();
@@ -127,6 +128,7 @@ namespace QTouch.ViewModel
 
             ImportCommand = new RelayCommand(Import);
             SaveAsCommand = new RelayCommand(Save);
+            ExitCommand = new RelayCommand(() => CloseAction?.Invoke());
         }
 
         #region Internal Method

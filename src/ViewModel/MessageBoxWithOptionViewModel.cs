@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
-using Nyquest.Gui.Wpf.Core.Mvvm;
+using QTouch.Command;
 
 namespace QTouch.ViewModel
 {
@@ -139,7 +139,7 @@ namespace QTouch.ViewModel
             {
                 _dateOptionMessage = msgStr;
             }
-            _dateOptionVisibility = msgOption == MessageBoxOption.None ? Visibility.Visible : Visibility.Collapsed;
+            _dateOptionVisibility = msgOption == MessageBoxOption.DontShowToday ? Visibility.Visible : Visibility.Collapsed;
         }
 
         public string WindowTitle

@@ -11,7 +11,7 @@ namespace QTouch.ViewModel
         /// <remarks>
         /// 可以特別顯示較多資訊，可以手動調整BurstCurrent與SlowScanDivider
         /// </remarks>
-        Calibration = 0,
+        NormalMcuMode = 0,
         /// <summary>
         /// 簡易模式
         /// </summary>

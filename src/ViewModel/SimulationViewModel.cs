@@ -1,6 +1,5 @@
-using Quaneno.Chips.Gui.Service;
-using Quaneno.Tools;
-using Quaneno.USBClassLibrary;
+using Nyquest.Tools;
+using Nyquest.USBClassLibrary;
 using QTouch.Command;
 using QTouch.Device;
 using QTouch.enums;
@@ -60,7 +59,7 @@ namespace QTouch.ViewModel
 
         private const int DataSetCount = 4;
 
-        private readonly bool _isNewEv;
+        private readonly bool _isNewEv = DeviceService.IsNewEv;
         private bool _stopFlag = true;
 
         private const string RunText = "Run";
@@ -72,7 +71,7 @@ namespace QTouch.ViewModel
         private const string UARTDebugTitleText = "Touch Count Monitor";
 
         //UART
-        private List<byte> _uartDataLog = new List<byte>();//Save UART data
+        private List<byte> _uartDataLog = UARTDebugService.UARTDataLog;//Save UART data
 
         //NewEv
         private readonly ManualResetEvent _newEvEvent = new ManualResetEvent(true);
@@ -234,6 +233,7 @@ namespace QTouch.ViewModel
                     && dataBridge.UiDisplayMode != UiDiplayMode.Nx1;
 
             IsUARTMode = isUARTMode | isNx1Model;
+            _inKeyData = new List<int>();
 
             if (IsUARTMode)
             {
@@ -250,7 +250,6 @@ namespace QTouch.ViewModel
             VerifyViewModel.CurrentKeyNumber = dataBridge.KeyNumber;
             DiagnosticScopeViewModel.CurrentKeyNumber = dataBridge.KeyNumber;
             SelectedLevelIndex = 4;
-            _inKeyData = new List<int>();
             SimulationCommand = new RelayCommand(RunOrPause);
             ResetCommand = new RelayCommand(Reset);
             ViewCommand = new RelayCommand(View);
@@ -533,10 +532,10 @@ namespace QTouch.ViewModel
             var status = e.NewStatus;
             switch (status)
             {
-                case DeviceStatus.Disconnected:
+                case Nyquest.USBClassLibrary.DeviceStatus.Disconnected:
                     Exit();
                     return;
-                case DeviceStatus.Done:
+                case Nyquest.USBClassLibrary.DeviceStatus.Done:
                     if (!_isNewEv)
                     {
                         if (DataBridge.EnableStatus.Count != 0)

@@ -12,7 +12,7 @@ namespace QTouch.enums
         /// <summary>
         /// 補GUI，使用於QTouch
         /// </summary>
-        AutoGeneration = 1,
+        NY8TMAutoGeneration = 1,
         /// <summary>
         /// NY8TM_PHONE-PC 的類別
         /// </summary>
@@ -27,6 +27,14 @@ namespace QTouch.enums
         NY9TS = 4,
 
         Nx1 = 5,
-        Nx1EF = 6
+        Nx1EF = 6,
+        /// <summary>
+        /// NY8T
+        /// </summary>
+        NY8T = 7,
+        /// <summary>
+        /// NY8TE
+        /// </summary>
+        NY8TE = 8
     }
 }

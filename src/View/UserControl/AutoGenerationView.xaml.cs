@@ -1,4 +1,4 @@
-using Quaneno.QFile;
+using Nyquest.QFile;
 using QTouch.Servies;
 using QTouch.ViewModel.UserControl;
 using System;
@@ -9,7 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Media;
-using Quaneno.Gui.Wpf;
+using Nyquest.Gui.Wpf;
 
 namespace QTouch.View.UserControl
 {
@@ -53,6 +53,7 @@ namespace QTouch.View.UserControl
         public void InitDemoCodeOptions(DemoCodeItem demoCode)
         {
             ConfigGrid.Children.Clear();
+            ConfigGrid.RowDefinitions.Clear();
             for (int i = 0; i < demoCode.OptionGroups.Count; i++)
             {
                 ConfigGrid.RowDefinitions.Add(new RowDefinition());
@@ -125,6 +126,7 @@ namespace QTouch.View.UserControl
         public void InitDemoCodeIoSettings(DemoCodeItem demoCode)
         {
             IoGrid.Children.Clear();
+            IoGrid.RowDefinitions.Clear();
             _currentToggleButtonList.Clear();
             if (demoCode.IoSettings.Groups.Count > 0)
             {

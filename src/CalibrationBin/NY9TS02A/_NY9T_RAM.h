@@ -1,0 +1,1 @@
+; _NY9T_RAM.h - NY9TS02A touch library source, copied as it is into the build folder

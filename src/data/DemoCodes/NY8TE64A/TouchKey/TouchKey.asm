@@ -1,0 +1,2 @@
+; NY8TE64A touch key demo code
+#include "QTouch.h"

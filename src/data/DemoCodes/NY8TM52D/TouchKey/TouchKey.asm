@@ -1,0 +1,2 @@
+; NY8TM52D touch key demo code
+#include "QTouch.h"

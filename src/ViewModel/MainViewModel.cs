@@ -81,6 +81,8 @@ namespace QTouch.ViewModel
         private bool _isSimulationEnabled;
         private bool _isTouchCountMonitorEnabled;
         private bool _isDemoCodeBody;
+        private bool _isBuildEnabled;
+        private ICommand _exitCommand;
 
         #endregion
 
@@ -245,6 +247,19 @@ namespace QTouch.ViewModel
             }
         }
 
+        /// <summary>
+        /// 可以建置的 body: NY9TS02A 與 demo code body
+        /// </summary>
+        public bool IsBuildEnabled
+        {
+            get { return _isBuildEnabled; }
+            set
+            {
+                _isBuildEnabled = value;
+                OnPropertyChanged("IsBuildEnabled");
+            }
+        }
+
         public ICommand NewCommand { get; private set; }
 
         public ICommand OpenCommand { get; private set; }
@@ -253,7 +268,18 @@ namespace QTouch.ViewModel
 
         public ICommand SaveAsCommand { get; private set; }
 
-        public ICommand ExitCommand { get; set; }
+        /// <summary>
+        /// 由主視窗設定 (關閉視窗)
+        /// </summary>
+        public ICommand ExitCommand
+        {
+            get { return _exitCommand; }
+            set
+            {
+                _exitCommand = value;
+                OnPropertyChanged("ExitCommand");
+            }
+        }
 
         public ICommand SettingCommand { get; private set; }
 
@@ -503,6 +529,7 @@ namespace QTouch.ViewModel
         private void OnBodyChanged(BodyInformation body)
         {
             IsDemoCodeBody = CalibrationVm.IsNY8TM52D || body.AutoGenerationGui;
+            IsBuildEnabled = IsDemoCodeBody || CalibrationVm.IsNY9TS02A;
             SetWindowWidth?.Invoke(body.AutoGenerationGui ? 1200 : 1000);
             UpdateSimulationEnableStatus();
         }

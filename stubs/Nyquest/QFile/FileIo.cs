@@ -7,13 +7,31 @@ using System.Text;
 
 namespace Nyquest.QFile
 {
-    public class T9xFileWriter
+    /// <summary>
+    /// 寫入專案檔; Close 時截去舊檔多餘的內容
+    /// </summary>
+    public abstract class QFileWriter
     {
-        private readonly BinaryWriter _writer;
+        protected readonly BinaryWriter _writer;
 
-        public T9xFileWriter(Stream stream, byte[] tableData, byte[] evData, byte[] shiftData, T9xGuiInfo info)
+        protected QFileWriter(Stream stream)
         {
             _writer = new BinaryWriter(stream, Encoding.UTF8, true);
+        }
+
+        public void Close()
+        {
+            _writer.Flush();
+            _writer.BaseStream.SetLength(_writer.BaseStream.Position);
+            _writer.Close();
+        }
+    }
+
+    public class T9xFileWriter : QFileWriter
+    {
+        public T9xFileWriter(Stream stream, byte[] tableData, byte[] evData, byte[] shiftData, T9xGuiInfo info)
+            : base(stream)
+        {
             _writer.Write(T9xFileReader.Tag);
             _writer.Write(info.BodyName ?? string.Empty);
             _writer.Write(info.TouchKeyNumber);
@@ -65,13 +83,6 @@ namespace Nyquest.QFile
                 _writer.Write(data.Length);
                 _writer.Write(data);
             }
-        }
-
-        public void Close()
-        {
-            _writer.Flush();
-            _writer.BaseStream.SetLength(_writer.BaseStream.Position);
-            _writer.Close();
         }
     }
 
@@ -157,13 +168,11 @@ namespace Nyquest.QFile
         public byte[] ShiftData { get; private set; }
     }
 
-    public class T8xFileWriter
+    public class T8xFileWriter : QFileWriter
     {
-        private readonly BinaryWriter _writer;
-
         public T8xFileWriter(Stream stream, T8xGuiInfo info)
+            : base(stream)
         {
-            _writer = new BinaryWriter(stream, Encoding.UTF8, true);
             _writer.Write(T8xFileReader.Tag);
             _writer.Write(info.BodyName ?? string.Empty);
             _writer.Write(info.DemoCode ?? string.Empty);
@@ -176,13 +185,6 @@ namespace Nyquest.QFile
                     _writer.Write(option.Item2);
                 }
             }
-        }
-
-        public void Close()
-        {
-            _writer.Flush();
-            _writer.BaseStream.SetLength(_writer.BaseStream.Position);
-            _writer.Close();
         }
     }
 

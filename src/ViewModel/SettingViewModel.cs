@@ -19,7 +19,6 @@ namespace QTouch.ViewModel
         {
             _originalCountDownValue = _countDownValue = countDownValue;
             _originalScanTimesValue = _scanTimesValue = scanTimesValue;
-            UiDisplayMode = uiDisplayMode;
             OkCommand = new RelayCommand(() =>
             {
                 IsOk = true;
@@ -27,8 +26,6 @@ namespace QTouch.ViewModel
             });
             CancelCommand = new RelayCommand(() => CloseWindwoAction?.Invoke());
         }
-
-        public UiDiplayMode UiDisplayMode { get; private set; }
 
         public int CountDownValue
         {

@@ -11,13 +11,7 @@ namespace Nyquest.Bin.Html
     {
         public CheckListConfig(string templateFile, ToolId tool)
         {
-            TemplateFile = templateFile;
-            Tool = tool;
         }
-
-        public string TemplateFile { get; private set; }
-
-        public ToolId Tool { get; private set; }
 
         public string ForceClientName { get; set; }
     }

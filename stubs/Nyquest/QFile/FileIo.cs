@@ -154,18 +154,12 @@ namespace Nyquest.QFile
                 info.EasyModeDiffCntValue = reader.ReadInt32();
                 GuiInfo = info;
                 TableData = reader.ReadBytes(reader.ReadInt32());
-                EvData = reader.ReadBytes(reader.ReadInt32());
-                ShiftData = reader.ReadBytes(reader.ReadInt32());
             }
         }
 
         public T9xGuiInfo GuiInfo { get; private set; }
 
         public byte[] TableData { get; private set; }
-
-        public byte[] EvData { get; private set; }
-
-        public byte[] ShiftData { get; private set; }
     }
 
     public class T8xFileWriter : QFileWriter

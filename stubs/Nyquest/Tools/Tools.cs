@@ -29,17 +29,13 @@ namespace Nyquest.Tools
 
     public interface IInvokeParameter
     {
-        string[] Arguments { get; }
     }
 
     public class DefaultInvokeParameter : IInvokeParameter
     {
         public DefaultInvokeParameter(string[] arguments)
         {
-            Arguments = arguments;
         }
-
-        public string[] Arguments { get; private set; }
     }
 
     public interface IToolInfo
@@ -103,10 +99,7 @@ namespace Nyquest.Tools.Nyasm
     {
         public NyasmInvokeParameter(string sourceFile, string clientName)
         {
-            Arguments = new[] { sourceFile, clientName };
         }
-
-        public string[] Arguments { get; private set; }
 
         public MaskRomId IcBody { get; set; }
 
@@ -122,9 +115,6 @@ namespace Nyquest.Tools.QWriter
     {
         public QWriterInvokeParameter(string binFile)
         {
-            Arguments = new[] { binFile };
         }
-
-        public string[] Arguments { get; private set; }
     }
 }

@@ -49,7 +49,7 @@ namespace QTouch.Model
         private int _noTouchData;
         private int _touchData;
         private int _thresholdData;
-        private int _normalSensitivity;
+        private int _normalSensitivity = 100;
         private bool _isByRefMode;
         private bool _isEnableEditSensitivity;
         private double _toleranceData;

@@ -2607,7 +2607,7 @@ namespace QTouch.ViewModel
 		{
 			for (var i = 0; i < CurrentKeyNumber; i++)
 			{
-				if (!CalibrationModels[i].DiffCap.Equals(0)) return;
+				if (!CalibrationModels[i].DiffCap.Equals(0)) continue;
 
 				var touchValue = CalibrationModels[i].TouchData;
 				var backgroundValue = CalibrationModels[i].NoTouchData;
@@ -2793,7 +2793,7 @@ namespace QTouch.ViewModel
 
 			ThresholdEnable = IsCalibrationComplete();
 
-			if (ThresholdEnable && !_isScanFlag)
+			if (ThresholdEnable && !_isScanFlag && !IsInOpenProc)
 			{
 				SetNormalSensitivity(CalibrationModels[0].NormalSensitivity);
 				SetRefModeTolerance();

@@ -248,7 +248,7 @@ namespace QTouch.ViewModel
         }
 
         /// <summary>
-        /// 可以建置的 body: NY9TS02A 與 demo code body
+        /// 可以建置的 body: 校正完成的 NY9TS02A 與 demo code body
         /// </summary>
         public bool IsBuildEnabled
         {
@@ -529,7 +529,6 @@ namespace QTouch.ViewModel
         private void OnBodyChanged(BodyInformation body)
         {
             IsDemoCodeBody = CalibrationVm.IsNY8TM52D || body.AutoGenerationGui;
-            IsBuildEnabled = IsDemoCodeBody || CalibrationVm.IsNY9TS02A;
             SetWindowWidth?.Invoke(body.AutoGenerationGui ? 1200 : 1000);
             UpdateSimulationEnableStatus();
         }
@@ -546,6 +545,7 @@ namespace QTouch.ViewModel
             var demoCode = CalibrationVm.AutoGenerationVm.SelectedDemoCode;
             var isDemoCodeSimulation = CalibrationVm.IsAutoGenerationGuiBody && demoCode != null && demoCode.SupportSimulation;
             IsTouchCountMonitorEnabled = isDemoCodeSimulation;
+            IsBuildEnabled = IsDemoCodeBody || CalibrationVm.IsNY9TS02A && CalibrationVm.ThresholdEnable;
             IsSimulationEnabled = _isSimulationSupported && (CalibrationVm.IsAutoGenerationGuiBody ? isDemoCodeSimulation : !CalibrationVm.IsNY8TM52D && CalibrationVm.ThresholdEnable);
 
             if (_simulationView != null && !CalibrationVm.IsAutoGenerationGuiBody && IsSimulationEnabled)

@@ -26,8 +26,8 @@ namespace QTouch.ViewModel.UserControl
 
         public NY9TS02AOptionsViewModel()
         {
-            SelectTP1Command = new RelayCommand(() => KeyItemSelectionChanged?.Invoke((int)NY9TS02AKey.TP1));
-            SelectTP2Command = new RelayCommand(() => KeyItemSelectionChanged?.Invoke((int)NY9TS02AKey.TP2));
+            SelectTP1Command = new RelayCommand(() => CurrentTouchKey = NY9TS02AKey.TP1);
+            SelectTP2Command = new RelayCommand(() => CurrentTouchKey = NY9TS02AKey.TP2);
         }
 
         public Action<int> KeyItemSelectionChanged { get; set; }
@@ -53,6 +53,7 @@ namespace QTouch.ViewModel.UserControl
             {
                 _currentTouchKey = value;
                 OnPropertyChanged("CurrentTouchKey");
+                KeyItemSelectionChanged?.Invoke((int)value);
             }
         }
 

@@ -110,7 +110,6 @@ namespace QTouch.ViewModel
             CalibrationVm.OptionModeChangedAction = OnOptionModeChanged;
 
             DeviceService.DeviceConnectChanged += (sender, e) => _dispatcher.BeginInvoke(new Action(UpdateDeviceConnection));
-            DeviceService.DeviceStatusChanged += (sender, e) => _dispatcher.BeginInvoke(new Action(UpdateDeviceConnection));
 
             NewCommand = new RelayCommand(New);
             OpenCommand = new RelayCommand(Open);
@@ -529,6 +528,7 @@ namespace QTouch.ViewModel
         private void OnBodyChanged(BodyInformation body)
         {
             IsDemoCodeBody = CalibrationVm.IsNY8TM52D || body.AutoGenerationGui;
+            CalibrationVm.NeedDownloadCalibrationBin = true;
             SetWindowWidth?.Invoke(body.AutoGenerationGui ? 1200 : 1000);
             UpdateSimulationEnableStatus();
         }
@@ -578,6 +578,7 @@ namespace QTouch.ViewModel
             if (!result.Success)
             {
                 MessageService.ShowError("Download Failed.\n" + result.Messages, Caption);
+                CalibrationVm.EnableButtons();
             }
 
             return result;

@@ -1,1 +1,1 @@
-; _NY9T_CALL.asm - NY9TS02A touch library source, copied as it is into the build folder
+; _NY9T_CALL.asm - placeholder for the maker's NY9TS02A touch library, which is not shipped; copied as it is into the build folder

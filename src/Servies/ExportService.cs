@@ -95,7 +95,7 @@ namespace QTouch.Servies
     
             for (index = firstEnabledIndex; index < MaxKeyNumber; index++)
             {
-                if (_simulationResultModels[0].CellData[index].Data == 0)
+                if (_simulationResultModels[0].CellData[index] == null || _simulationResultModels[0].CellData[index].Data == 0)
                 {
                     _keyNumber = index;
                     break;
@@ -285,7 +285,7 @@ namespace QTouch.Servies
                 {
                     if (i >= simulationResultModel.CellData.Length || simulationResultModel.CellData[i] == null)
                     {
-                        break;
+                        continue;
                     }
                     if (simulationResultModel.CellData[i].Data == 0)
                     {

@@ -47,6 +47,12 @@ namespace QTouch.View
 
             if (!isEngineerMode)
                 HideGroupColumns();
+
+            // demo code body 只有 KeyNameList 的按鍵, 沒有群組; 最後一欄 In-Key 照舊
+            for (var i = dataBridge.KeyNameList.Count + 1; dataBridge.EnableStatus.Count != 0 && i < DataGrid.Columns.Count - 1; i++)
+            {
+                DataGrid.Columns[i].Visibility = Visibility.Collapsed;
+            }
         }
 
         public void AdjustWindowSize()

@@ -79,6 +79,7 @@ namespace QTouch.ViewModel
 			TouchOptionsVm.TpNoScanChanged = OnTpNoScanChanged;
 			TouchOptionsVm.InitCurrentKeyList();
 			NY9TS02AOptionsVm.KeyItemSelectionChanged = OnKeyItemSelectedChanged;
+			NY8TM52DOptionsVm.OptionsModified = () => IsProjectModified = true;
 
 			SelectedBodyIndex = 1;
 			_selectedItem = CalibrationModels[0];
@@ -1164,6 +1165,7 @@ namespace QTouch.ViewModel
 				AutoGenerationVm = new AutoGenerationViewModel(curBody.BodyName, curBody.DemoCodePath)
 				{
 					CurrentBodyName = curBody.BodyName,
+					OptionsModified = () => IsProjectModified = true
 				};
 				OnPropertyChanged("AutoGenerationVm");
 			}

@@ -82,6 +82,7 @@ namespace QTouch.ViewModel
         private bool _isTouchCountMonitorEnabled;
         private bool _isDemoCodeBody;
         private bool _isBuildEnabled;
+        private bool _isQWriterEnabled;
         private ICommand _exitCommand;
 
         #endregion
@@ -256,6 +257,19 @@ namespace QTouch.ViewModel
             {
                 _isBuildEnabled = value;
                 OnPropertyChanged("IsBuildEnabled");
+            }
+        }
+
+        /// <summary>
+        /// Q-Writer 只找得到 NY9TS02A 與 NY8TM52D 建置的 .bin
+        /// </summary>
+        public bool IsQWriterEnabled
+        {
+            get { return _isQWriterEnabled; }
+            set
+            {
+                _isQWriterEnabled = value;
+                OnPropertyChanged("IsQWriterEnabled");
             }
         }
 
@@ -528,6 +542,7 @@ namespace QTouch.ViewModel
         private void OnBodyChanged(BodyInformation body)
         {
             IsDemoCodeBody = CalibrationVm.IsNY8TM52D || body.AutoGenerationGui;
+            IsQWriterEnabled = CalibrationVm.IsNY8TM52D || CalibrationVm.IsNY9TS02A;
             CalibrationVm.NeedDownloadCalibrationBin = true;
             SetWindowWidth?.Invoke(body.AutoGenerationGui ? 1200 : 1000);
             UpdateSimulationEnableStatus();

@@ -48,8 +48,8 @@ namespace QTouch.ViewModel
                 var cellData = new CellData[MaxKeyNumber + MaxGroupNumber + 1];
                 for (var i = 0; i < MaxKeyNumber; i++)
                 {
-                    // UART 模式只有 KeyNameList 的按鍵, 與匯出的 CSV 標題一致
-                    if (isUARTMode && i >= dataBridge.KeyNameList.Count)
+                    // UART 模式與 demo code body 只有 KeyNameList 的按鍵, 與匯出的 CSV / HTML 標題一致
+                    if ((isUARTMode || isDemoCodeBody) && i >= dataBridge.KeyNameList.Count)
                     {
                         continue;
                     }
@@ -62,7 +62,7 @@ namespace QTouch.ViewModel
                     }
                 }
 
-                if (isEngineerMode && !isUARTMode)
+                if (isEngineerMode && !isUARTMode && !isDemoCodeBody)
                 {
                     for (var g = 0; g < MaxGroupNumber && g < groupData.Count; g++)
                     {

@@ -44,6 +44,14 @@ namespace QTouch.View.UserControl
             }
         }
 
+        /// <summary>
+        /// 選項與腳位的下拉選單或數值被使用者改變 (建立中的控制項還不在畫面上, 不會傳到這裡)
+        /// </summary>
+        private void OnOptionChanged(object sender, RoutedEventArgs e)
+        {
+            (DataContext as AutoGenerationViewModel)?.OptionsModified?.Invoke();
+        }
+
         public void InitFromDemoCodeItems(DemoCodeItem demoCode)
         {
             InitDemoCodeOptions(demoCode);

@@ -38,6 +38,14 @@ namespace QTouch.View.UserControl
             }
         }
 
+        /// <summary>
+        /// 選項的下拉選單或數值被使用者改變 (建立中的控制項還不在畫面上, 不會傳到這裡)
+        /// </summary>
+        private void OnOptionChanged(object sender, RoutedEventArgs e)
+        {
+            (DataContext as NY8TM52DOptionsViewModel)?.OptionsModified?.Invoke();
+        }
+
         public void InitDemoCodeOptions(object sender,DemoCodeChangedEventArgs e)
         {
             Servies.DemoCodeItem demoCodeItem = e.DemoCodeItem;

@@ -45,6 +45,11 @@ namespace QTouch.ViewModel.UserControl
         /// </summary>
         public Action<T8xGuiInfo> SaveOptions { get; set; }
 
+        /// <summary>
+        /// 使用者在畫面改了選項或腳位
+        /// </summary>
+        public Action OptionsModified { get; set; }
+
         public T8xGuiInfo SaveGuiInfo()
         {
             var info = new T8xGuiInfo { BodyName = CurrentBodyName, DemoCode = SelectedDemoCode?.Name };

@@ -335,14 +335,28 @@ namespace QTouch.ViewModel
                 if (extension == ".bin")
                 {
                     CalibrationVm.ConvertFromGuiInfo(ReadScanData(path));
-                    CalibrationVm.CurrentFilePath = Path.ChangeExtension(path, ".t9x");
+                    CalibrationVm.CurrentFilePath = Path.GetFileName(Path.ChangeExtension(path, ".t9x"));
                     CalibrationVm.IsProjectModified = true;
                     return;
                 }
 
                 using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read))
                 {
-                    if (extension == ".t9x")
+                    T8xGuiInfo t8xGuiInfo = null;
+                    if (extension != ".t9x")
+                    {
+                        // Manual Edit 的 T8X File 是 .t9x 的內容: 不是 .t8x / .tnx 就當 .t9x 讀
+                        try
+                        {
+                            t8xGuiInfo = new T8xFileReader(stream).GuiInfo;
+                        }
+                        catch (InvalidDataException)
+                        {
+                            stream.Position = 0;
+                        }
+                    }
+
+                    if (t8xGuiInfo == null)
                     {
                         var reader = new T9xFileReader(stream);
                         CalibrationVm.ConvertFromGuiInfo(reader.GuiInfo);
@@ -350,7 +364,7 @@ namespace QTouch.ViewModel
                     }
                     else
                     {
-                        CalibrationVm.ConvertFromT8xGuiInfo(new T8xFileReader(stream).GuiInfo);
+                        CalibrationVm.ConvertFromT8xGuiInfo(t8xGuiInfo);
                     }
                 }
 
@@ -417,6 +431,7 @@ namespace QTouch.ViewModel
         {
             var info = FileService.ReadBinFile(path);
             info.TouchKeyNumber = info.KeyInfoList.TakeWhile(k => k.Background != 0).Count();
+            info.KeyInfoList = info.KeyInfoList.Take(info.TouchKeyNumber).ToList();
             if (info.TouchKeyNumber == 0)
             {
                 throw new InvalidDataException("The file has no Touch-Key data.");

@@ -508,6 +508,7 @@ namespace QTouch.ViewModel
                                     if (enlarge == keypad[5])
                                     {
                                         model.EnlargeText = enlarge;
+                                        model.SetPressCount(Array.IndexOf(model.EnlargeTimes, enlarge));
                                         break;
                                     }
                                 }

@@ -12,7 +12,8 @@ namespace QTouch.Tests
             Assert.True(IcBodyManager.GetIcBodyList());
 
             var bodies = IcBodyManager.BodyInfoList;
-            Assert.Equal(new[] { "NY9TS02A", "NY9T016A", "NY8TM52D", "NY8TE64A" }, bodies.Select(b => b.BodyName));
+            // 啟動選 1, New 選 Count - 3 (NY9T016A); Manual Edit 與 .t9x 預設最後一個 (NY9T body)
+            Assert.Equal(new[] { "NY8TM52D", "NY9T016A", "NY8TE64A", "NY9TS02A" }, bodies.Select(b => b.BodyName));
 
             var ny9t = bodies[1];
             Assert.Equal(16, ny9t.MaxTouchKeyNumber);
@@ -20,9 +21,9 @@ namespace QTouch.Tests
             Assert.Equal(4, ny9t.MaxEnlargeTimes);
             Assert.Equal("x1/x2/x4", ny9t.EnlargeOptions);
 
-            Assert.True(bodies[3].AutoGenerationGui);
-            Assert.Equal(@"data\DemoCodes\NY8TE64A", bodies[3].DemoCodePath);
-            Assert.Null(bodies[0].DemoCodePath);
+            Assert.True(bodies[2].AutoGenerationGui);
+            Assert.Equal(@"data\DemoCodes\NY8TE64A", bodies[2].DemoCodePath);
+            Assert.Null(bodies[3].DemoCodePath);
         }
     }
 }

@@ -110,9 +110,9 @@ namespace Nyquest.QFile
 
         public ScanMode ScanMode { get; set; }
 
-        public int CountDownNumber { get; set; }
+        public int CountDownNumber { get; set; } = 3;
 
-        public int ScanTimes { get; set; }
+        public int ScanTimes { get; set; } = 10;
 
         public double AverageCapacitance { get; set; }
 

@@ -1196,6 +1196,7 @@ namespace QTouch.ViewModel
 
 			// 避免觸發選擇KeyNumber時重複呼叫CurrentKeyNumber，而導致判斷式內對應的式子重複執行
 			_keepDataSet = true;
+			_refModeErrorKeyIndexList.Clear();
 
 			var newKeyNumber = _keepCurrentData ? originalKeyNumber : IsNY9TS02A ? 2 : curBody.MaxTouchKeyNumber;
 
@@ -2795,7 +2796,7 @@ namespace QTouch.ViewModel
 
 			ThresholdEnable = IsCalibrationComplete();
 
-			if (ThresholdEnable && !_isScanFlag && !IsInOpenProc)
+			if (ThresholdEnable && !_isScanFlag && (!IsInOpenProc || TouchOptionsVm.CalibrationTypeSelection == "ByRef"))
 			{
 				SetNormalSensitivity(CalibrationModels[0].NormalSensitivity);
 				SetRefModeTolerance();
@@ -3060,9 +3061,9 @@ namespace QTouch.ViewModel
 				var keyInfo = guiInfo.KeyInfoList[i];
 				CalibrationModels[i].ToleranceData = TouchOptionsVm.CalibrationTypeSelection == "ByRef" ? keyInfo.Tolerance : -2d;
 				CalibrationModels[i].AvgCap = _averageCap;
+				CalibrationModels[i].ThresholdData = keyInfo.Threshold;
 				CalibrationModels[i].NoTouchData = keyInfo.Background;
 				CalibrationModels[i].TouchData = keyInfo.TouchValue;
-				CalibrationModels[i].ThresholdData = keyInfo.Threshold;
 				CalibrationModels[i].NormalSensitivity = keyInfo.TypicalSensitivity;
 				if (keyInfo.EnlargeMode == TouchKeyScanTimeFactor.Times2)
 				{

@@ -575,7 +575,7 @@ namespace QTouch.ViewModel
             var demoCode = CalibrationVm.AutoGenerationVm.SelectedDemoCode;
             var isDemoCodeSimulation = CalibrationVm.IsAutoGenerationGuiBody && demoCode != null && demoCode.SupportSimulation;
             IsTouchCountMonitorEnabled = isDemoCodeSimulation;
-            IsBuildEnabled = IsDemoCodeBody || CalibrationVm.IsNY9TS02A && CalibrationVm.ThresholdEnable;
+            IsBuildEnabled = IsDemoCodeBody || CalibrationVm.IsNY9TS02A && (CalibrationVm.OptionMode == NY9TS02AOptionMode.Easy || CalibrationVm.ThresholdEnable);
             IsSimulationEnabled = _isSimulationSupported && (CalibrationVm.IsAutoGenerationGuiBody ? isDemoCodeSimulation : !CalibrationVm.IsNY8TM52D && CalibrationVm.ThresholdEnable);
 
             if (_simulationView != null && !CalibrationVm.IsAutoGenerationGuiBody && IsSimulationEnabled)

@@ -13,8 +13,8 @@ namespace QTouch.View
         {
             InitializeComponent();
             MessageBoxCenterOkViewModel vm = new MessageBoxCenterOkViewModel(message, caption);
-            DataContext = vm;
             vm.OkCommand = new RelayCommand(Close);
+            DataContext = vm;
         }
     }
 }

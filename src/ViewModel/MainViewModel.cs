@@ -705,6 +705,11 @@ namespace QTouch.ViewModel
                 for (var i = 0; i < pins.Count && i < bridge.ThresholdData.Count; i++)
                 {
                     var touchOptions = pins[i].PinTypes.First(t => t.IsTouchKey).Options;
+                    if (touchOptions[0].CurrentValue != bridge.ThresholdData[i] || touchOptions[1].CurrentValue != bridge.ExtraCapData[i])
+                    {
+                        CalibrationVm.IsProjectModified = true;
+                    }
+
                     touchOptions[0].CurrentValue = bridge.ThresholdData[i];
                     touchOptions[1].CurrentValue = bridge.ExtraCapData[i];
                 }

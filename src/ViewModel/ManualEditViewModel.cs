@@ -142,6 +142,7 @@ namespace QTouch.ViewModel
             if (index >= IcBodyInfos.Count)
                 return;
             var info = IcBodyInfos[index];
+            SelectedBody = info.BodyName;
             KeyNumberList.Clear();
             for (int i = 1; i <= info.MaxTouchKeyNumber; i++)
                 KeyNumberList.Add(i);

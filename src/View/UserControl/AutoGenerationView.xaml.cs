@@ -529,6 +529,7 @@ namespace QTouch.View.UserControl
 
             pin.CurrentPinType = cmbItem.SelectedItem as PinType;
             UpdatePinTypeInToggleButton(pin, pin.CurrentPinType);
+            OnOptionChanged(sender, e);
             e.Handled = true;
         }
 

@@ -1196,7 +1196,10 @@ namespace QTouch.ViewModel
 
 			// 避免觸發選擇KeyNumber時重複呼叫CurrentKeyNumber，而導致判斷式內對應的式子重複執行
 			_keepDataSet = true;
-			_refModeErrorKeyIndexList.Clear();
+			if (!_keepCurrentData)
+			{
+				_refModeErrorKeyIndexList.Clear();
+			}
 
 			var newKeyNumber = _keepCurrentData ? originalKeyNumber : IsNY9TS02A ? 2 : curBody.MaxTouchKeyNumber;
 

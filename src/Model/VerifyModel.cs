@@ -219,6 +219,7 @@ namespace QTouch.Model
                 if (_extraCapMax == _extraCapMin)
                 {
                     _isExtraCapCanSet = false;
+                    OnPropertyChanged("IsExtraCapCanSet");
                     return;
                 }
 
@@ -238,6 +239,7 @@ namespace QTouch.Model
                 if (_thresholdMax == _thresholdMin)
                 {
                     _isThresholdCanSet = false;
+                    OnPropertyChanged("IsThresholdCanSet");
                     return;
                 }
 

@@ -1040,7 +1040,7 @@ namespace QTouch.ViewModel
 
 			DeviceService.Run();
 
-			_scanHangTimer = new DispatcherTimer
+			_scanHangTimer = new DispatcherTimer(DispatcherPriority.Normal, MainDispatcher)
 			{
 				Interval = TimeSpan.FromSeconds(2),
 				IsEnabled = true
@@ -1665,7 +1665,7 @@ namespace QTouch.ViewModel
 				var path = _currentFilePath;
 
 				// Table
-				using (var fs = new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite))
+				using (var fs = new FileStream(path, FileMode.Create, FileAccess.ReadWrite))
 				{
 					new T9xFileWriter(fs, tableData, evData, tableData, info).Close();
 				}
@@ -1780,7 +1780,7 @@ namespace QTouch.ViewModel
 		{
 			try
 			{
-				using (var fs = new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite))
+				using (var fs = new FileStream(path, FileMode.Create, FileAccess.ReadWrite))
 				{
 					new T8xFileWriter(fs, info).Close();
 				}
@@ -2341,14 +2341,14 @@ namespace QTouch.ViewModel
 			do
 			{
 				bReset = DeviceService.Reset(false);
-			} while (!bReset);
+			} while (!bReset && _isScanFlag);
 
 			bool bRun;
 
 			do
 			{
 				bRun = DeviceService.Run();
-			} while (!bRun);
+			} while (!bRun && _isScanFlag);
 
 			while (_isScanFlag)
 			{

@@ -16,7 +16,7 @@ namespace QTouch.ViewModel
 {
     public class ManualEditViewModel : ViewModelBase
     {
-        private int _selectedBodyIndex;
+        private int _selectedBodyIndex = -1;
         private string _selectedBody;
         private int _selectedKeyNumberIndex;
         private bool _isSupportAntiInterference;
@@ -115,6 +115,7 @@ namespace QTouch.ViewModel
 
         public ManualEditViewModel()
         {
+            ExitCommand = new RelayCommand(() => CloseAction?.Invoke());
             if (!IcBodyManager.GetIcBodyList())
                 return;
             IcBodyInfos.Clear();
@@ -128,7 +129,6 @@ namespace QTouch.ViewModel
 
             ImportCommand = new RelayCommand(Import);
             SaveAsCommand = new RelayCommand(Save);
-            ExitCommand = new RelayCommand(() => CloseAction?.Invoke());
         }
 
         #region Internal Method
@@ -144,6 +144,7 @@ namespace QTouch.ViewModel
             var info = IcBodyInfos[index];
             SelectedBody = info.BodyName;
             KeyNumberList.Clear();
+            _selectedKeyNumberIndex = -1;
             for (int i = 1; i <= info.MaxTouchKeyNumber; i++)
                 KeyNumberList.Add(i);
             SelectedKeyNumberIndex = KeyNumberList.Count - 1;
@@ -291,7 +292,7 @@ namespace QTouch.ViewModel
             {
                 var model = ManualEditModels[i];
                 int value = 0x03ff;
-                try { value = Convert.ToInt32(model.Sen0Data, 16); }
+                try { value = Convert.ToInt32(model.Sen0Data, 16); } catch { }
                 finally
                 {
                     threshold[i * 2 + 0] = (byte)(value & 0xff);
@@ -299,7 +300,7 @@ namespace QTouch.ViewModel
                 }
 
                 value = 0x03ff;
-                try { value = Convert.ToInt32(model.Sen1Data, 16); }
+                try { value = Convert.ToInt32(model.Sen1Data, 16); } catch { }
                 finally
                 {
                     threshold[(i * 2) + 64] = (byte)(value & 0xff);
@@ -307,7 +308,7 @@ namespace QTouch.ViewModel
                 }
 
                 value = 0x03ff;
-                try { value = Convert.ToInt32(model.Sen2Data, 16); }
+                try { value = Convert.ToInt32(model.Sen2Data, 16); } catch { }
                 finally
                 {
                     threshold[(i * 2) + 128] = (byte)(value & 0xff);
@@ -315,7 +316,7 @@ namespace QTouch.ViewModel
                 }
 
                 value = 0x03ff;
-                try { value = Convert.ToInt32(model.Sen3Data, 16); }
+                try { value = Convert.ToInt32(model.Sen3Data, 16); } catch { }
                 finally
                 {
                     threshold[(i * 2) + 192] = (byte)(value & 0xff);
@@ -330,7 +331,7 @@ namespace QTouch.ViewModel
                 {
                     var model = ManualEditModels[i];
                     int value = 0x03ff;
-                    try { value = Convert.ToInt32(model.Sen0Data, 16); }
+                    try { value = Convert.ToInt32(model.Sen0Data, 16); } catch { }
                     finally
                     {
                         threshold[(index * 2) + 32] = (byte)(value & 0xff);
@@ -338,7 +339,7 @@ namespace QTouch.ViewModel
                     }
 
                     value = 0x03ff;
-                    try { value = Convert.ToInt32(model.Sen1Data, 16); }
+                    try { value = Convert.ToInt32(model.Sen1Data, 16); } catch { }
                     finally
                     {
                         threshold[(index * 2) + 32 + 64] = (byte)(value & 0xff);
@@ -346,7 +347,7 @@ namespace QTouch.ViewModel
                     }
 
                     value = 0x03ff;
-                    try { value = Convert.ToInt32(model.Sen2Data, 16); }
+                    try { value = Convert.ToInt32(model.Sen2Data, 16); } catch { }
                     finally
                     {
                         threshold[(index * 2) + 32 + 128] = (byte)(value & 0xff);
@@ -354,7 +355,7 @@ namespace QTouch.ViewModel
                     }
 
                     value = 0x03ff;
-                    try { value = Convert.ToInt32(model.Sen3Data, 16); }
+                    try { value = Convert.ToInt32(model.Sen3Data, 16); } catch { }
                     finally
                     {
                         threshold[(index * 2) + 32 + 192] = (byte)(value & 0xff);
@@ -367,7 +368,7 @@ namespace QTouch.ViewModel
 
             var inKeyModel = ManualEditModels[ManualEditModels.Count - 1];
             int inValue = 0x03ff;
-            try { inValue = Convert.ToInt32(inKeyModel.Sen0Data, 16); }
+            try { inValue = Convert.ToInt32(inKeyModel.Sen0Data, 16); } catch { }
             finally
             {
                 threshold[40] = (byte)(inValue & 0xff);
@@ -375,7 +376,7 @@ namespace QTouch.ViewModel
             }
 
             inValue = 0x03ff;
-            try { inValue = Convert.ToInt32(inKeyModel.Sen1Data, 16); }
+            try { inValue = Convert.ToInt32(inKeyModel.Sen1Data, 16); } catch { }
             finally
             {
                 threshold[40 + 64] = (byte)(inValue & 0xff);
@@ -383,7 +384,7 @@ namespace QTouch.ViewModel
             }
 
             inValue = 0x03ff;
-            try { inValue = Convert.ToInt32(inKeyModel.Sen2Data, 16); }
+            try { inValue = Convert.ToInt32(inKeyModel.Sen2Data, 16); } catch { }
             finally
             {
                 threshold[40 + 128] = (byte)(inValue & 0xff);
@@ -391,7 +392,7 @@ namespace QTouch.ViewModel
             }
 
             inValue = 0x03ff;
-            try { inValue = Convert.ToInt32(inKeyModel.Sen3Data, 16); }
+            try { inValue = Convert.ToInt32(inKeyModel.Sen3Data, 16); } catch { }
             finally
             {
                 threshold[40 + 192] = (byte)(inValue & 0xff);

@@ -2,6 +2,7 @@ using QTouch.Properties;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Interop;
@@ -68,6 +69,9 @@ namespace QTouch.ViewModel
             ShowDeviceHelpCommand = new RelayCommand(ShowDeviceHelp);
         }
 
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         private void InitializeIcon(MessageBoxType msgType)
         {
             string iconName = string.Empty;
@@ -89,7 +93,9 @@ namespace QTouch.ViewModel
             if (string.IsNullOrEmpty(iconName))
                 return;
             var bitmap = Resources.ResourceManager.GetObject(iconName) as Bitmap;
-            _icon = Imaging.CreateBitmapSourceFromHBitmap(bitmap.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            var hBitmap = bitmap.GetHbitmap();
+            _icon = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            DeleteObject(hBitmap);
         }
 
         private void InitializeButtons(string cultureString, MessageBoxButtonType msgBtnType)

@@ -27,9 +27,6 @@ namespace QTouch.ViewModel
         public VerifyViewModel(CalibrationToSimulateDataBridge dataBridge = null)
         {
             Initialize(dataBridge);
-            _isNX1Body = dataBridge != null &&
-                         (dataBridge.UiDisplayMode == UiDiplayMode.Nx1EF ||
-                          dataBridge.UiDisplayMode == UiDiplayMode.Nx1);
         }
 
         public Action<string, int> ThresholdValueChanged { get; set; }
@@ -124,6 +121,10 @@ namespace QTouch.ViewModel
         protected void Initialize(CalibrationToSimulateDataBridge dataBridge)
         {
             VerifyModels.Clear();
+            _isNX1Body = dataBridge != null &&
+                         (dataBridge.UiDisplayMode == UiDiplayMode.Nx1EF ||
+                          dataBridge.UiDisplayMode == UiDiplayMode.Nx1);
+            _isAutoGenerationGuiBody = false;
             if (dataBridge == null || dataBridge.KeyNameList.Count == 0)
             {
                 for (var i = 0; i < MaxKeyNumber; i++)

@@ -37,7 +37,7 @@ namespace QTouch.View.UserControl
                 {
                     viewModel.SelectedDemoCode = viewModel.DemoCodeList[0];
                 }
-                else
+                else if (viewModel.SelectedDemoCode != null)
                 {
                     InitFromDemoCodeItems(viewModel.SelectedDemoCode);
                 }

@@ -8,7 +8,7 @@ using System.Text;
 namespace Nyquest.QFile
 {
     /// <summary>
-    /// 寫入專案檔; Close 時截去舊檔多餘的內容
+    /// 寫入專案檔
     /// </summary>
     public abstract class QFileWriter
     {
@@ -21,8 +21,6 @@ namespace Nyquest.QFile
 
         public void Close()
         {
-            _writer.Flush();
-            _writer.BaseStream.SetLength(_writer.BaseStream.Position);
             _writer.Close();
         }
     }

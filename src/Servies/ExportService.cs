@@ -68,9 +68,6 @@ namespace QTouch.Servies
             if (sfd.ShowDialog() != true)
                 return false;
 
-            if (File.Exists(sfd.FileName))
-                File.Delete(sfd.FileName);
-
             _simulationResultModels = simulationResultModels;
 
             _isEngineerMode = isEngineerMode;
@@ -128,6 +125,9 @@ namespace QTouch.Servies
             {
                 return false;
             }
+
+            if (File.Exists(sfd.FileName))
+                File.Delete(sfd.FileName);
 
             return WriteToExpotFile(sfd.FileName, stringBuilder);
         }

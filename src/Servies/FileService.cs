@@ -84,7 +84,7 @@ namespace QTouch.Servies
                     }
                 }
                 var fileSize = reader.BaseStream.Length;
-                if (_scanTimes * _keyNumber + _scanTimes > fileSize)
+                if (BaseOffset + (_scanTimes * _keyNumber + _scanTimes) * BaseOffset > fileSize)
                 {
                     throw new FileFormatException("The file size is too small.");
                 }

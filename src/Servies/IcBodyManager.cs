@@ -173,6 +173,8 @@ namespace QTouch.Servies
                     tempBodyInfoList.Add(info);
                 }
             }
+            // Bodies that Order.xml does not name follow in folder order
+            tempBodyInfoList.AddRange(BodyInfoList.Except(tempBodyInfoList));
 
             // Replace the original body list with sorted body list
             BodyInfoList.Clear();

@@ -206,6 +206,7 @@ namespace QTouch.Servies
                                 if (result != true)
                                 {
                                     MessageBox.Show("Please select a Serial Port first!", "Q-Touch", MessageBoxButton.OK, MessageBoxImage.Hand);
+                                    _currentPortName = null;
                                     return;
                                 }
                                 _currentPortName = portList[serialPortSelectViewModel.SelectedIndex];
@@ -359,7 +360,7 @@ namespace QTouch.Servies
                         if (recvByteList[frameIndex++] != UARTFrameStartData)
                         {
                             bool startIndexFinded = false;
-                            while (frameIndex < UARTUpdateBytes)
+                            while (frameIndex + 1 < UARTUpdateBytes)
                             {
                                 if (recvByteList[frameIndex++] == UARTFrameStartData && recvByteList[frameIndex] != UARTFrameStartData)
                                 {
@@ -541,6 +542,10 @@ namespace QTouch.Servies
                     {
                         //Move the UART data befor the index 0 to the end.
                         var lastByteList = new byte[frameIndex];
+                        while (_serialPort.BytesToRead < frameIndex)
+                        {
+                            Thread.Sleep(1);
+                        }
                         _serialPort.Read(lastByteList, 0, frameIndex);
                         _uartDataLog.AddRange(lastByteList);
 

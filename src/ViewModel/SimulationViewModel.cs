@@ -331,6 +331,7 @@ namespace QTouch.ViewModel
                     {
                         MessageBox.Show(downloadRes.Messages, "Q-Touch", MessageBoxButton.OK, MessageBoxImage.Error);
                         _progressWindow?.Close();
+                        _progressWindow = null;
                         SetFocusAction?.Invoke();
                         _stopFlag = !_stopFlag;
                         return;
@@ -481,7 +482,14 @@ namespace QTouch.ViewModel
 
             if (IsUARTMode && _uartDataLog.Count != 0 && IsEngineerMode)
             {
-                File.WriteAllBytes("D:\\UART_Log.bin", _uartDataLog.ToArray());
+                try
+                {
+                    File.WriteAllBytes("D:\\UART_Log.bin", _uartDataLog.ToArray());
+                }
+                catch (Exception ex)
+                {
+                    MessageService.ShowError(ex.Message, "Q-Touch");
+                }
             }
 
             //Show
@@ -890,6 +898,7 @@ namespace QTouch.ViewModel
                 MessageBox.Show("Device is no response. Please reconnect device and try again.", "Q-Touch", MessageBoxButton.OK, MessageBoxImage.Error);
                 _scanHangTimer?.Stop();
                 _progressWindow?.Close();
+                _progressWindow = null;
                 SetFocusAction?.Invoke();
                 RunOrPause();
                 NeedDownloadCalibrationBin = true;

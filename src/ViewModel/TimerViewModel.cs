@@ -49,8 +49,8 @@ namespace QTouch.ViewModel
         private readonly string[] _timesString ={"1st", "2nd", "3rd",
                                                  "4th", "5th", "6th",
                                                  "7th", "8th", "9th",
-                                                 "10th","11st","12nd",
-                                                 "13rd","14th","15th",
+                                                 "10th","11th","12th",
+                                                 "13th","14th","15th",
                                                  "16th","17th","18th",
                                                  "19th","20th"
                                                 };
@@ -402,6 +402,7 @@ namespace QTouch.ViewModel
         protected void Break()
         {
             _timer.Stop();
+            _timerNX1.Stop();
             CloseAction();
         }
 

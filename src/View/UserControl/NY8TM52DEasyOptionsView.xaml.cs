@@ -22,6 +22,11 @@ namespace QTouch.View.UserControl
 
         void NY8TM52DEasyOptionsView_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            NY8TM52DOptionsViewModel oldViewModel = e.OldValue as NY8TM52DOptionsViewModel;
+            if (oldViewModel != null)
+            {
+                oldViewModel.DemoCodeChanged -= InitDemoCodeOptions;
+            }
             NY8TM52DOptionsViewModel viewModel = DataContext as NY8TM52DOptionsViewModel;
             if (viewModel != null)
             {

@@ -519,9 +519,9 @@ namespace QTouch.Device
         /// </summary>
         private static void OnDeviceConnectChanged()
         {
-            bool currentConnectByte = _supportDeviceList[_currentDeviceType].DeviceExist;
+            bool currentConnectStatus = _supportDeviceList[_currentDeviceType].DeviceExist;
 
-            if (currentConnectByte == _prevDeviceConnectionStatus)
+            if (currentConnectStatus == _prevDeviceConnectionStatus)
             {
                 return;
             }

@@ -37,8 +37,7 @@ namespace QTouch.Servies
         {
             var uri = new UriBuilder(Assembly.GetExecutingAssembly().CodeBase);
             var path = Path.GetDirectoryName(Uri.UnescapeDataString(uri.Path));
-            var formatedPath = string.Empty;
-            formatedPath = path;
+            var formatedPath = path;
             if (formatedPath.EndsWith(@"\") == false)
             {
                 formatedPath = formatedPath + @"\";
@@ -210,11 +209,10 @@ namespace QTouch.Servies
 
         private static int GetRefCountData(byte lowByte, byte highByte)
         {
-            var temp = lowByte >> 3;
-            var temp1 = highByte & 0x7F;
-            temp = temp | (temp1 << 5);
+            var lowBits = lowByte >> 3;
+            var highBits = highByte & 0x7F;
 
-            return temp;
+            return lowBits | (highBits << 5);
         }
 
         #endregion

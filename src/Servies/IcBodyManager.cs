@@ -32,8 +32,8 @@ namespace QTouch.Servies
             {
                 path = path + @"\";
             }
-            var BodyListSearchPath = path + BodyListPath;
-            var fileList = Directory.GetFiles(BodyListSearchPath, "*.xml");
+            var bodyListSearchPath = path + BodyListPath;
+            var fileList = Directory.GetFiles(bodyListSearchPath, "*.xml");
             if (fileList.Length == 0)
             {
                 return false;
@@ -128,7 +128,7 @@ namespace QTouch.Servies
             }
 
             // Sort Body order according to Order.xml
-            SortBodyOrder(BodyListSearchPath);
+            SortBodyOrder(bodyListSearchPath);
             return true;
         }
 

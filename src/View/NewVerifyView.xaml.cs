@@ -17,13 +17,13 @@ namespace QTouch.View
         private void NewVerifyViewOnLoaded(object sender, RoutedEventArgs e)
         {
             if (Parent == null) return;
-            Window w = Window.GetWindow(this);
-            if (w == null) return;
-            var m = w.DataContext as SimulationViewModel;
-            if (m == null) return;
+            Window window = Window.GetWindow(this);
+            if (window == null) return;
+            var vm = window.DataContext as SimulationViewModel;
+            if (vm == null) return;
         
-            DataContext = m.VerifyViewModel;
-            Visibility = m.UsingNewVerifyView ? Visibility.Visible : Visibility.Collapsed;
+            DataContext = vm.VerifyViewModel;
+            Visibility = vm.UsingNewVerifyView ? Visibility.Visible : Visibility.Collapsed;
         }
     }
 }

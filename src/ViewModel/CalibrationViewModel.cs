@@ -1947,7 +1947,7 @@ namespace QTouch.ViewModel
 					return false;
 				}
 
-				var sw = new StringBuilder();
+				var stringBuilder = new StringBuilder();
 				using (var fs = new FileStream(sourcePath, FileMode.Open, FileAccess.Read))
 				{
 					using (var sr = new StreamReader(fs, Encoding.Default))
@@ -1969,7 +1969,7 @@ namespace QTouch.ViewModel
 								}
 							}
 
-							sw.AppendLine(line);
+							stringBuilder.AppendLine(line);
 						}
 					}
 				}
@@ -1978,10 +1978,10 @@ namespace QTouch.ViewModel
 				{
 					using (var fs = new FileStream(Path.Combine(targetPath, sourceFile), FileMode.Create, FileAccess.Write))
 					{
-						using (var sr = new StreamWriter(fs, Encoding.Default))
+						using (var sw = new StreamWriter(fs, Encoding.Default))
 						{
-							sr.BaseStream.Position = 0;
-							sr.Write(sw);
+							sw.BaseStream.Position = 0;
+							sw.Write(stringBuilder);
 						}
 					}
 				}
@@ -2938,7 +2938,7 @@ namespace QTouch.ViewModel
 				EnlargeEnable = EnlargeMode == QTouch.ViewModel.EnlargeMode.x2x4
 			};
 
-			var for_keyInfoList = new List<KeyInfo>();
+			var keyInfoList = new List<KeyInfo>();
 			for (var i = 0; i < CurrentKeyNumber; i++)
 			{
 				var keyInfo = new KeyInfo
@@ -2959,11 +2959,11 @@ namespace QTouch.ViewModel
 					keyInfo.EnlargeMode = TouchKeyScanTimeFactor.Times2;
 				}
 
-				for_keyInfoList.Add(keyInfo);
+				keyInfoList.Add(keyInfo);
 			}
-			info.KeyInfoList = for_keyInfoList;
+			info.KeyInfoList = keyInfoList;
 
-			var for_groupInfoList = new List<GroupInfo>();
+			var groupInfoList = new List<GroupInfo>();
 			for (var i = 0; i < CurrentKeyNumber; i++)
 			{
 				var groupInfo = new GroupInfo
@@ -2972,9 +2972,9 @@ namespace QTouch.ViewModel
 					TouchValue = _groupModels[i].TouchData,
 					IsEnlargeMode = (_groupMultipleArray != null) && (_groupMultipleArray[i % MaxGroupNumber] == 2)
 				};
-				for_groupInfoList.Add(groupInfo);
+				groupInfoList.Add(groupInfo);
 			}
-			info.GroupInfoList = for_groupInfoList;
+			info.GroupInfoList = groupInfoList;
 
 			info.InKeyValue = _inKeyValue;
 			if (info.BodyName == "NY9TS02A")

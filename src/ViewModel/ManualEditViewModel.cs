@@ -210,17 +210,17 @@ namespace QTouch.ViewModel
                 }
             }
 
-            var n = new ManualEditModel();
-            n.Key = "InKey";
-            n.EnlargeEnable = false;
-            n.EnlargeTimes = enlargeTimes.ToArray();
-            n.EnlargeText = "x1";
-            n.SetPressCount(0);
-            n.Sen0Data = "0x3FF";
-            n.Sen1Data = "0x3FF";
-            n.Sen2Data = "0x3FF";
-            n.Sen3Data = "0x3FF";
-            ManualEditModels.Add(n);
+            var inKeyModel = new ManualEditModel();
+            inKeyModel.Key = "InKey";
+            inKeyModel.EnlargeEnable = false;
+            inKeyModel.EnlargeTimes = enlargeTimes.ToArray();
+            inKeyModel.EnlargeText = "x1";
+            inKeyModel.SetPressCount(0);
+            inKeyModel.Sen0Data = "0x3FF";
+            inKeyModel.Sen1Data = "0x3FF";
+            inKeyModel.Sen2Data = "0x3FF";
+            inKeyModel.Sen3Data = "0x3FF";
+            ManualEditModels.Add(inKeyModel);
         }
 
         /// <summary>
@@ -406,9 +406,9 @@ namespace QTouch.ViewModel
 
             using (var stream = new FileStream(fileName.Replace(Path.GetExtension(fileName), "") + "_pal.dat", FileMode.Create, FileAccess.Write))
             {
-                var sr = new StreamWriter(stream, Encoding.Default);
+                var sw = new StreamWriter(stream, Encoding.Default);
                 int offset = 0;
-                sr.WriteLine("Original Data:");
+                sw.WriteLine("Original Data:");
                 for (int i = 0; i < 8; i++)
                 {
                     string line = "DW\t";
@@ -420,10 +420,10 @@ namespace QTouch.ViewModel
                             line += ", 0x" + threshold[offset + 1].ToString("X2") + threshold[offset].ToString("X2");
                         offset += 2;
                     }
-                    sr.WriteLine(line);
+                    sw.WriteLine(line);
                 }
                 offset = 0;
-                sr.WriteLine("\nShift 14% Data:");
+                sw.WriteLine("\nShift 14% Data:");
                 for (int i = 0; i < 8; i++)
                 {
                     string line = "DW\t";
@@ -435,7 +435,7 @@ namespace QTouch.ViewModel
                             line += ", 0x" + threshold[offset + 1].ToString("X2") + threshold[offset].ToString("X2");
                         offset += 2;
                     }
-                    sr.WriteLine(line);
+                    sw.WriteLine(line);
                 }
                 // 写options
                 var antiInterferenceStr = (guiInfo.IsTpNoScanEnable) ? "ON" : "OFF";
@@ -446,11 +446,11 @@ namespace QTouch.ViewModel
                     bigCStr = "Group BigC";
                 var scanModeStr = "Custom";
                 var optionInfo = string.Format("Anti-Interference is {0}, Big C mode is {1}, Scan Mode is {2}\nEnlarge Option:", antiInterferenceStr, bigCStr, scanModeStr);
-                sr.WriteLine("\nOptions:");
-                sr.WriteLine(optionInfo);
+                sw.WriteLine("\nOptions:");
+                sw.WriteLine(optionInfo);
                 for (int i = 0; i < keyCount; i++)
-                    sr.WriteLine(ManualEditModels[i].Key + " " + ManualEditModels[i].EnlargeText);
-                sr.Close();
+                    sw.WriteLine(ManualEditModels[i].Key + " " + ManualEditModels[i].EnlargeText);
+                sw.Close();
             }
             MessageService.Show("Save Successfully.", false);
         }

@@ -610,12 +610,12 @@ namespace QTouch.ViewModel
                 byte[] sensorData;
                 if (DeviceService.ReadSensorCount(out sensorData, (byte)DataBridge.KeyNumber))
                 {
-                    int count = 0;
-                    while (count < sensorData.Length)
+                    int offset = 0;
+                    while (offset < sensorData.Length)
                     {
                         var sensorValue = new byte[4];
                         for (int i = 0; i < 4; i++)//Get U32 data
-                            sensorValue[i] = sensorData[count++];
+                            sensorValue[i] = sensorData[offset++];
 
                         if (sensorValue[3] == 0x5F)//PPDU SFR ID
                             continue;
@@ -628,12 +628,12 @@ namespace QTouch.ViewModel
                         var isMCHP = ((sensorValue[0] & 0x20) >> 0x04) == 0x02;
 
                         //Counter
-                        var count1 = ((sensorValue[1] & 0xF0) >> 0x04)
+                        var counter = ((sensorValue[1] & 0xF0) >> 0x04)
                                     | ((sensorValue[1] & 0x0F) << 0x04)
                                     | ((sensorValue[2] & 0xF0) << 0x04);
                         if (isMCHP)
                         {
-                            count1 = (0x1000 - count1) * -1;
+                            counter = (0x1000 - counter) * -1;
                         }
 
                         //Reference count
@@ -643,12 +643,12 @@ namespace QTouch.ViewModel
 
                         if (referenceCount == 0)
                             continue;
-                        count1 = referenceCount - count1;
+                        counter = referenceCount - counter;
 
                         var scanIndex = _keyScanIndexArray[channelSelect];
                         _keyScanIndexArray[channelSelect]++;
 
-                        var newPoint = new Point(scanIndex, count1);
+                        var newPoint = new Point(scanIndex, counter);
                         if (channelSelect < MaxKeyNumber)
                         {
                             MainDispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>

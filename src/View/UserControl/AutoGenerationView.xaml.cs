@@ -185,13 +185,13 @@ namespace QTouch.View.UserControl
         private void SaveOptions(T8xGuiInfo guiInfo)
         {
             guiInfo.OptionList.Clear();
-            foreach (var item2 in ConfigGrid.Children)
+            foreach (var configChild in ConfigGrid.Children)
             {
-                var groupItem = item2 as GroupBox;
+                var groupItem = configChild as GroupBox;
                 var gridItem = groupItem.Content as Grid;
-                foreach (var item3 in gridItem.Children)
+                foreach (var gridChild in gridItem.Children)
                 {
-                    var lblTitle = item3 as TextBlock;
+                    var lblTitle = gridChild as TextBlock;
                     if (lblTitle != null && lblTitle.Tag.ToString().StartsWith("Title"))
                     {
                         var title = lblTitle.Text.Replace("Title ", "");

@@ -66,10 +66,10 @@ namespace QTouch.View.UserControl
             int groupIndex = 0;
             foreach (Servies.OptionGroupItem groupItem in demoCodeItem.OptionGroups)
             {
-                GroupBox itemsGrid = CreateGroupBoxItem(groupItem.GroupHeader);
+                GroupBox itemsGroupBox = CreateGroupBoxItem(groupItem.GroupHeader);
                 
                 Grid configItemGrid = CreateGrid(groupItem.Controls.Count, 3);
-                itemsGrid.Content = configItemGrid;
+                itemsGroupBox.Content = configItemGrid;
 
                 int configRowIndex = 0;
                 foreach (Servies.OptionControlItem configItem in groupItem.Controls)
@@ -118,8 +118,8 @@ namespace QTouch.View.UserControl
                     }
                     configRowIndex++;
                 }
-                this.ConfigGrid.Children.Add(itemsGrid);
-                Grid.SetRow(itemsGrid, groupIndex);
+                this.ConfigGrid.Children.Add(itemsGroupBox);
+                Grid.SetRow(itemsGroupBox, groupIndex);
                 groupIndex++;
             }
         }

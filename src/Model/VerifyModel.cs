@@ -82,7 +82,7 @@ namespace QTouch.Model
             {
                 _currentValue = value;
                 OnPropertyChanged("CurrentValue");
-                IsPressed = _currentValue > ThresholdValue ? true : false;
+                IsPressed = _currentValue > ThresholdValue;
             }
         }
 

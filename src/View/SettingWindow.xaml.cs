@@ -10,8 +10,8 @@ namespace QTouch.View
         public SettingWindow(int defaultValue, int defaultScanTimesValue, UiDiplayMode uiDisplayMode)
         {
             InitializeComponent();
-            DataContext = new SettingViewModel(defaultValue, defaultScanTimesValue, uiDisplayMode);
-            var vm = DataContext as SettingViewModel;
+            var vm = new SettingViewModel(defaultValue, defaultScanTimesValue, uiDisplayMode);
+            DataContext = vm;
             vm.CloseWindwoAction = Close;
         }
 

@@ -277,7 +277,7 @@ namespace QTouch.View.UserControl
             }
 
             var inkeySettings = viewModel.SelectedDemoCode.IoSettings.InkeySettings;
-            guiInfo.IoOptionList.Add(new Tuple<string, int>(inkeySettings.DefineInHeader, (int)inkeySettings.ExtraCapValue));
+            guiInfo.IoOptionList.Add(new Tuple<string, int>(inkeySettings.DefineInHeader, inkeySettings.ExtraCapValue));
         }
 
         private Grid CreateGrid(int rows, int cols)
@@ -527,7 +527,7 @@ namespace QTouch.View.UserControl
                 CreatePropertyControls(selectedPinType, gridItem);
             }
 
-            pin.CurrentPinType = cmbItem.SelectedItem as PinType;
+            pin.CurrentPinType = selectedPinType;
             UpdatePinTypeInToggleButton(pin, pin.CurrentPinType);
             OnOptionChanged(sender, e);
             e.Handled = true;

@@ -1741,7 +1741,7 @@ namespace QTouch.ViewModel
 
 						if (_groupMultipleArray != null)
 						{
-							for (var i = 0; i < 4; i++)
+							for (var i = 0; i < MaxGroupNumber; i++)
 							{
 								sw.WriteLine(string.Format("Group{0} {1}", i + 1, _groupMultipleArray[i] == 1 ? "x1" : "x2"));
 							}
@@ -3262,7 +3262,7 @@ namespace QTouch.ViewModel
 					//bug 12256, 若數值介於0~127間, 小數點大於0.5,需將小數點捨去, 如1.599999,最終結果按照1寫入
 					var isRoundDown = ((refVlaue < 128) && (refVlaue < roundValue)) || imcomplete == 0;
 
-					if (imcomplete >= 256)
+					if (imcomplete >= MaxThreasholdValue)
 					{
 						imcomplete = 255;
 					}
@@ -3323,7 +3323,7 @@ namespace QTouch.ViewModel
 
 				var isRoundDown = ((shiftThreshold < 128) && (shiftThreshold < roundValue)) || (imcomplete == 0);
 
-				if (imcomplete >= 256)
+				if (imcomplete >= MaxThreasholdValue)
 				{
 					imcomplete = 255;
 				}
@@ -3342,7 +3342,7 @@ namespace QTouch.ViewModel
 			for (var i = 0; i < MaxGroupNumber; i++)
 			{
 				var groupThreshold = GetGroupThresholdData(i, tableRatio);
-				if (groupThreshold >= 256)
+				if (groupThreshold >= MaxThreasholdValue)
 				{
 					groupThreshold = 255;
 				}
@@ -3368,8 +3368,8 @@ namespace QTouch.ViewModel
 			}
 
 			CalculateAverageDiffCap();
-			var value = 9130 / (double)_inKeyValue;
-			var threshold = 9130 / (value + CalibrationModels[0].AvgCap * (isBigCMode ? MaxGroupNumber : 1));
+			var value = ReferenceConstant / _inKeyValue;
+			var threshold = ReferenceConstant / (value + CalibrationModels[0].AvgCap * (isBigCMode ? MaxGroupNumber : 1));
 			outputArray[tableIndex++] = (byte)((_inKeyValue - threshold) * sensitivityCoefficient * tableRatio / 3);
 			outputArray[tableIndex++] = 0;
 

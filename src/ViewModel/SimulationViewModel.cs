@@ -585,7 +585,7 @@ namespace QTouch.ViewModel
                 DiagnosticScopeViewModel.OnDataSourceUpdate(i, newPoint);
             }
 
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < MaxGroupNumber; i++)
             {
                 var newPoint = new Point(_scanTimes, _groupRefCountArray[i]);
                 _groupData[i].Add(newPoint);
@@ -657,7 +657,7 @@ namespace QTouch.ViewModel
                                 DiagnosticScopeViewModel.OnDataSourceUpdate(channelSelect, newPoint);
                             }));
                         }
-                        else if (channelSelect == MaxKeyNumber + 4)
+                        else if (channelSelect == MaxKeyNumber + MaxGroupNumber)
                         {
                             _inKeyData.Add(referenceCount);
                         }
@@ -916,7 +916,7 @@ namespace QTouch.ViewModel
 
         private bool IsSupportPin(byte channelSelect)
         {
-            if (channelSelect >= MaxKeyNumber && channelSelect <= MaxKeyNumber + 4)
+            if (channelSelect >= MaxKeyNumber && channelSelect <= MaxKeyNumber + MaxGroupNumber)
                 return true;
             if (channelSelect < DataBridge.KeyNumber)
                 return true;

@@ -55,7 +55,7 @@ namespace QTouch.ViewModel
                                                  "19th","20th"
                                                 };
 
-        private static readonly Brush Brush = new LinearGradientBrush(Colors.White, Colors.LightSkyBlue, new System.Windows.Point(0.5, 0), new System.Windows.Point(0.5, 1));
+        private static readonly Brush TimerBackgroundBrush = new LinearGradientBrush(Colors.White, Colors.LightSkyBlue, new System.Windows.Point(0.5, 0), new System.Windows.Point(0.5, 1));
         private static Brush _normalBrush = new SolidColorBrush(Colors.Black);
         private static readonly Brush _focusBrush = new SolidColorBrush(Colors.Blue);
 
@@ -311,7 +311,7 @@ namespace QTouch.ViewModel
             }
         }
 
-        public Brush BackgroundBrush => Brush;
+        public Brush BackgroundBrush => TimerBackgroundBrush;
 
         public ICommand BreakCommand { get; set; }
 
